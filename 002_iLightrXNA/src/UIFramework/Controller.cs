@@ -8,16 +8,6 @@ using Microsoft.Xna.Framework.Input.Touch;
 
 namespace UIFramework
 {
-    delegate void ExitDelegate();
-
-    interface IController
-    {
-        IView View { get; }
-        void Update(GameTime gameTime);
-        void Back();
-        event ExitDelegate OnExit;
-    }
-
     abstract class Controller : View, IController, IUserInteraction
     {
         #region Extra Code

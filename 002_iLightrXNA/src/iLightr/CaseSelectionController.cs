@@ -316,9 +316,9 @@ namespace iLightrXNA
                 }
             }
 
+            if (Monitor.TryEnter(m_Cases)) // the loader holds it while its textures wait for this thread
             try
             {
-                Monitor.Enter(m_Cases);
                 for (int i = 0; i < m_Cases.Count; i ++)
                 {
                     float left = m_Offset + i * caseSpacing;

@@ -995,7 +995,7 @@ namespace iLightrXNA
 
 				case "Time2Minutes":
 				case "Time5Minutes":
-					if (m_IdleCounter > 0 && m_IdleCounter < gameTime.ElapsedGameTime.TotalSeconds)
+					if (m_IdleCounter < gameTime.ElapsedGameTime.TotalSeconds)
 					{
 						PhoneApplicationService.Current.UserIdleDetectionMode = IdleDetectionMode.Enabled;
 					}

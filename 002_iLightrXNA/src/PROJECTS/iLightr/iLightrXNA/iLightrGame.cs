@@ -24,6 +24,7 @@ namespace iLightrXNA
         int tapCount = 0;
         double lastUp = -1;
         Vector2 lastPos = Vector2.Zero;
+        bool escapeDown = false;
 
         public iLightrGame()
         {
@@ -111,6 +112,10 @@ namespace iLightrXNA
                     tapCount = 1;
                 }
                 m_RootController.TouchBegan(tapCount, position);
+                if (tapCount == 2)
+                {
+                    m_RootController.Gesture(new GestureSample(GestureType.DoubleTap, gameTime.TotalGameTime, position, Vector2.Zero, Vector2.Zero, Vector2.Zero));
+                }
                 lastPos = position;
                 lastUp = gameTime.TotalGameTime.TotalSeconds;
             }
@@ -139,11 +144,13 @@ namespace iLightrXNA
 
             base.Update(gameTime);
 
-            // Back key
-            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
+            // Back key (Escape stands in for the phone's)
+            bool escape = Keyboard.GetState().IsKeyDown(Keys.Escape);
+            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || (escape && !escapeDown))
             {
                 m_RootController.Back();
             }                        
+            escapeDown = escape;
         }
 
         /// <summary>

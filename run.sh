@@ -7,7 +7,7 @@ export PATH="$PWD/tools:$PATH"
 dotnet tool restore >/dev/null
 dotnet build 002_iLightrXNA/iLightrXNA.csproj -v q -nologo >&2
 if [ -z "$DISPLAY" ]; then
-  export DISPLAY=:${ILIGHTR_DISPLAY:-99}
+  export DISPLAY=:99
   Xvfb "$DISPLAY" -screen 0 480x800x24 >/dev/null 2>&1 &
   XVFB=$!
   trap 'kill $WM $XVFB 2>/dev/null' EXIT

@@ -22,7 +22,6 @@ namespace Microsoft.Devices.Sensors
 
     public class AccelerometerFailedException : Exception
     {
-        public AccelerometerFailedException(string message) : base(message) { }
     }
 
     public class Accelerometer

@@ -52,6 +52,16 @@ namespace iLightrXNA.Tests
             }
         }
 
+        // Waits, as the real-time splash does, until the case images have loaded in the background.
+        internal static void WaitForCases(CaseSelectionController cases, Controller running)
+        {
+            for (int i = 0; i < 200 && Get<System.Collections.Generic.List<Sprite>>(cases, "m_Reflections").Contains(null); i++)
+            {
+                Run(running, 0.1);
+                System.Threading.Thread.Sleep(10);
+            }
+        }
+
         public static T Get<T>(object target, string field)
         {
             return (T)Find(target.GetType(), field).GetValue(target);

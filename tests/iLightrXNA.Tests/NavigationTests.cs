@@ -13,6 +13,7 @@ namespace iLightrXNA.Tests
             UserSettings.PersistentSettings.SelectedCase = "sharkTooth";
             var app = new ApplicationController(Harness.Game.GraphicsDevice, Harness.NewContent());
             Harness.Run(app, 4.5);
+            Harness.WaitForCases(Harness.Get<CaseSelectionController>(app, "m_CasesController"), app);
             return app;
         }
 

@@ -45,11 +45,7 @@ namespace iLightrXNA.Tests
         public void CasesLoadInTheBackgroundWithReflectionsAndADragSnapsToTheNearestWithinBothEnds()
         {
             var cases = new CaseSelectionController(Harness.Game.GraphicsDevice, Harness.NewContent());
-            for (int i = 0; i < 200 && Harness.Get<List<Sprite>>(cases, "m_Reflections").Contains(null); i++)
-            {
-                Harness.Run(cases, 0.1);
-                System.Threading.Thread.Sleep(10);
-            }
+            Harness.WaitForCases(cases, cases);
             Assert.All(Harness.Get<List<Sprite>>(cases, "m_Cases"), c => Assert.NotNull(c));
             Assert.All(Harness.Get<List<Sprite>>(cases, "m_Reflections"), r => Assert.Equal(SpriteEffects.FlipVertically, r.Effects));
 

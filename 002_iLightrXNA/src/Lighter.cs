@@ -32,13 +32,15 @@ namespace iLightrXNA {
             set
             {
                 _lidRotation = value;
-                if (_lidRotation < 0)
+                // a right-hinged lid opens to negative angles
+                float lowestAngle = hasRightSideLidHinge ? -kMaxLidAngle : 0;
+                if (_lidRotation < lowestAngle)
                 {
-                    _lidRotation = 0;
+                    _lidRotation = lowestAngle;
                 }
-                if (_lidRotation > kMaxLidAngle)
+                if (_lidRotation > lowestAngle + kMaxLidAngle)
                 {
-                    _lidRotation = kMaxLidAngle;
+                    _lidRotation = lowestAngle + kMaxLidAngle;
                 }
                 if (m_Lid != null)
                 {

@@ -198,6 +198,14 @@ namespace iLightrXNA.Tests
             Assert.False(right.isLidRotatedOpen);
             Assert.False(right.isLidRotatedBeyondSpringAngle);
             Assert.True(right.isLidRotatedAtOrBelowXAxis);
+            // a right-hinged lid opens to negative angles
+            right.rotateLidClockwiseBy(90);
+            Assert.Equal(-90, right.lidRotation);
+            Assert.True(right.isLidRotatedOpen);
+            Assert.True(right.isLidRotatedBeyondSpringAngle);
+            right.rotateLidClockwiseBy(200);
+            Assert.Equal(-Lighter.kMaxLidAngle, right.lidRotation);
+            Assert.True(right.isLidRotatedAtOrBeyondMaxAngle);
         }
     }
 

@@ -233,6 +233,25 @@ namespace iLightrXNA.Tests
         }
 
         [Fact]
+        public void TiltBuoyancyPushesDownOnlyTheUpperHalfOfTheGrid()
+        {
+            var flame = new Flame2D();
+            flame.update();
+            Func<float, float[]> forces = tilt =>
+            {
+                Array.Clear(flame.T0);
+                Array.Clear(Harness.Get<float[]>(flame, "fV0"));
+                flame.g_buoyancyNormU = tilt;
+                Harness.Call(flame, "addExtForces");
+                return (float[])Harness.Get<float[]>(flame, "fV0").Clone();
+            };
+            float[] upright = forces(0), tilted = forces(1);
+            int low = 5 * 34 + 17, high = 38 * 34 + 17;
+            Assert.Equal(upright[low], tilted[low]);
+            Assert.True(tilted[high] < upright[high] - 1);
+        }
+
+        [Fact]
         public void ARadialTouchPushesTheFlameAwayFromTheFinger()
         {
             Func<Flame2D, float> centreX = f =>

@@ -594,9 +594,9 @@ namespace iLightrXNA
                     fV0[id] += rVecY * strokeMod + Math.Abs(g_accelX) * g_vortConf;
 
                     // Buoyancy from other directions
-                    if (y > halfH)
+                    if (j > halfH)
                     {
-                        float ny = (y - halfH) / (float)halfH;
+                        float ny = (j - halfH) / (float)halfH;
                         fV0[id] -= ny * absBuoyU * 1.7f;
                     }
                 }

@@ -48,8 +48,13 @@ namespace iLightrXNA.Tests
                     controller.View.Load();
                 controller.Update(time);
                 controller.View.Prepare();
-                s_RunQueued.Invoke(null, null);
+                RunQueued();
             }
+        }
+
+        internal static void RunQueued()
+        {
+            s_RunQueued.Invoke(null, null);
         }
 
         // Waits, as the real-time splash does, until the case images have loaded in the background.

@@ -45,7 +45,17 @@ namespace iLightrXNA.Tests
         public void CasesLoadInTheBackgroundWithReflectionsAndADragSnapsToTheNearestWithinBothEnds()
         {
             var cases = new CaseSelectionController(Harness.Game.GraphicsDevice, Harness.NewContent());
-            Harness.WaitForCases(cases, cases);
+            // The loader leaves the drawn view alone; the main thread's Update adds what it loaded.
+            var loader = Harness.Get<System.Threading.Thread>(cases, "m_LoadThread");
+            for (int i = 0; i < 500 && loader.IsAlive; i++)
+            {
+                Harness.RunQueued();
+                System.Threading.Thread.Sleep(10);
+            }
+            var caseViews = Harness.Get<List<IView>>(Harness.Get<View>(cases, "m_CaseView"), "m_Subviews");
+            Assert.Empty(caseViews);
+            Harness.Run(cases, 0.1);
+            Assert.Contains(Harness.Get<List<Sprite>>(cases, "m_Reflections")[0], caseViews);
             Assert.All(Harness.Get<List<Sprite>>(cases, "m_Cases"), c => Assert.NotNull(c));
             Assert.All(Harness.Get<List<Sprite>>(cases, "m_Reflections"), r => Assert.Equal(SpriteEffects.FlipVertically, r.Effects));
 

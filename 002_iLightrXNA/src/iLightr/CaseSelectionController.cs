@@ -112,7 +112,7 @@ namespace iLightrXNA
                     if (m_Cases[i] == null)
                         LoadCase(i);
                 }
-				catch {}
+				catch { m_Cases[i] = null; } // Update loads it again when it comes into view
                 finally
                 {
                     Monitor.Exit(m_Cases);
@@ -129,7 +129,6 @@ namespace iLightrXNA
             heightMul = m_CaseView.Frame.Height / (sprite.Size.Y + reserveReflectionY);
             sprite.Scale = new Vector2(heightMul, heightMul);
             sprite.Position = new Vector2(i * m_Frame.Width + (m_Frame.Width - sprite.Size.X) / 2, 0);
-            m_CaseView.AddSubview(sprite);
             m_Cases[i] = sprite;
             sprite.Visible = false;
 
@@ -137,7 +136,6 @@ namespace iLightrXNA
             sprite.Scale = m_Cases[i].Scale;
             sprite.Position = new Vector2(m_Cases[i].Position.X, m_Cases[i].Position.Y + m_Cases[i].Size.Y + reflectionBuffer);
             sprite.Effects = SpriteEffects.FlipVertically;
-            m_CaseView.AddSubview(sprite);
             m_Reflections[i] = sprite;
             sprite.Visible = false;
         }
@@ -342,6 +340,12 @@ namespace iLightrXNA
                     }
                     if (m_Cases[i] != null)
                     {
+                        // Added here, not by the loader: only this thread changes the subviews it draws
+                        if (m_Cases[i].Superview == null)
+                        {
+                            m_CaseView.AddSubview(m_Cases[i]);
+                            m_CaseView.AddSubview(m_Reflections[i]);
+                        }
                         m_Cases[i].Position = new Vector2(m_Offset + i * caseSpacing + (minVelocity - m_Cases[i].Size.X) / 2, m_Cases[i].Position.Y);
                         m_Reflections[i].Position = new Vector2(m_Cases[i].Position.X, m_Reflections[i].Position.Y);
                     }

@@ -160,7 +160,7 @@ namespace UIFramework {
         public void Draw(SpriteBatch batch) {
             m_Background.Scale = new Vector2(Frame.Width / 16f, Frame.Height / 16f); // 16 is our image's width and height
             m_Background.Color = BackgroundColor;
-            m_Background.Visible = BackgroundColor.A >= 0;
+            m_Background.Visible = BackgroundColor.A > 0;
             foreach (var view in m_Subviews) {
                 if (view.Visible && view.Opacity > 0) {
                     view.Draw(batch);

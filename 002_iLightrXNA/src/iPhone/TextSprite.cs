@@ -116,11 +116,14 @@ namespace UIFramework
             }
             set
             {
+                HorizontalAlignment horizontal = Horizontal;
+                VerticalAlignment vertical = Vertical;
                 m_Text = value;
                 if (m_Font != null && m_Text != null)
                 {
                     m_Size = m_Font.MeasureString(m_Text);
                 }
+                Horizontal = horizontal; Vertical = vertical; // the origin follows the new size
             }
         }
         public SpriteFont Font
@@ -131,12 +134,15 @@ namespace UIFramework
             }
             set
             {
+                HorizontalAlignment horizontal = Horizontal;
+                VerticalAlignment vertical = Vertical;
                 m_Font = value;
 
                 if (m_Text != null && m_Font != null)
                 {
                     m_Size = m_Font.MeasureString(m_Text);
                 }
+                Horizontal = horizontal; Vertical = vertical; // the origin follows the new size
             }
         }
 

@@ -33,6 +33,7 @@ namespace UIFramework
                 m_Font = value;
                 if (m_Label != null)
                 {
+                    if (m_LabelSprite != null) RemoveSubview(m_LabelSprite);
                     m_LabelSprite = new TextSprite(new Vector2(53, m_Frame.Height), m_Font, m_Label);
                     m_LabelSprite.Vertical = TextSprite.VerticalAlignment.Bottom;
                     m_LabelSprite.Color = Color;
@@ -48,6 +49,7 @@ namespace UIFramework
                 m_Label = value;
                 if (m_Font != null)
                 {
+                    if (m_LabelSprite != null) RemoveSubview(m_LabelSprite);
                     m_LabelSprite = new TextSprite(new Vector2(53, m_Frame.Height), m_Font, m_Label);
                     m_LabelSprite.Vertical = TextSprite.VerticalAlignment.Bottom;
                     m_LabelSprite.Color = Color;

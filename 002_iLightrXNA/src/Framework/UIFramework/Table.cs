@@ -50,7 +50,7 @@ namespace UIFramework
         {
             m_Factory = factory;
             m_CellContainer = new View(new Point(m_PreferredSize.X - (int)Theme.Applied.Border.X * 2, m_PreferredSize.Y - (int)(40 + Theme.Applied.Border.Y * 2)), device, content);
-            m_CellContainer.Frame = new Rectangle((int)Theme.Applied.Border.X, (int)Theme.Applied.Border.Y + 40, m_CellContainer.Frame.Width - (int)Theme.Applied.Border.X * 2, m_CellContainer.Frame.Height - (int)Theme.Applied.Border.Y * 2);
+            m_CellContainer.Frame = new Rectangle((int)Theme.Applied.Border.X, (int)Theme.Applied.Border.Y + 40, m_CellContainer.Frame.Width, m_CellContainer.Frame.Height);
             AddSubview(m_CellContainer);
         }
 

@@ -360,7 +360,7 @@ namespace iLightrXNA
 
 			if (m_Lighter.hasRightSideLidHinge)
 			{
-				if (dragAngle > -140.0f && dragAngle > kMinLidClosingSwipe)
+				if (dragAngle > 150.0f || dragAngle < -40.0f)
 				{
 					dragMagnitude *= -1.0f;
 				}

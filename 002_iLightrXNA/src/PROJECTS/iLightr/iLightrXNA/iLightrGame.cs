@@ -137,7 +137,7 @@ namespace iLightrXNA
             leftButton = next.LeftButton;
 
             // Gestural events
-            if (TouchPanel.IsGestureAvailable)
+            while (TouchPanel.IsGestureAvailable)
             {
                 m_RootController.Gesture(TouchPanel.ReadGesture());
             }

@@ -84,7 +84,7 @@ namespace UIFramework
         {
             Vector2 position = new Vector2(Position.X + m_Superview.GlobalOrigin.X, Position.Y + m_Superview.GlobalOrigin.Y);
             Color color = new Color( (int)(byte)(Color.R * GlobalOpacity), (int)(byte)(Color.G * GlobalOpacity), (int)(byte)(Color.B * GlobalOpacity), (int)(byte)(255f * GlobalOpacity) );
-            batch.Draw(Texture, position, Source, color, Rotation, Origin, Scale, Effects, 0);
+            batch.Draw(Texture, position, Source, color, Rotation, Origin, Scale, Effects, Depth);
         }
 
         bool m_Visible = true;
@@ -97,7 +97,7 @@ namespace UIFramework
 
         public Rectangle Frame
         {
-            get { return new Rectangle((int)(Position.X - Origin.X), (int)(Position.Y - Origin.Y), (int)(Texture.Width * Scale.X), (int)(Texture.Height * Scale.Y)); }
+            get { return new Rectangle((int)(Position.X - Origin.X), (int)(Position.Y - Origin.Y), (int)Size.X, (int)Size.Y); }
             set { throw new NotSupportedException("Sprite frames cannot be set"); }
         }
 

@@ -186,7 +186,7 @@ namespace iLightrXNA
 			{
 				if (m_Sparks[i] != null)
 				{
-					m_Sparks[i].Opacity *= kLidTrackingSmootherMax;
+					m_Sparks[i].Opacity *= 0.7f;
 				}
 			}
 		}
@@ -368,7 +368,7 @@ namespace iLightrXNA
 			else
 			{
 				// flip 'right' lid opening only - ignore otherwise
-				if (dragAngle > -140.0f && dragAngle < kAccelerometerFrequency)
+				if (dragAngle > -140.0f && dragAngle < 30.0f)
 				{
 					dragMagnitude *= -1.0f;
 				}
@@ -552,7 +552,7 @@ namespace iLightrXNA
 
 				if( m_Lighter.isLidRotatedAtOrBeyondMaxAngle )
 				{
-					m_Lighter.lidRotation = 155;
+					m_Lighter.lidRotation = Lighter.kMaxLidAngle;
 					m_Lighter.modelState = Lighter.LighterState.LidOpen;
 					resetFlame();
 				}
@@ -596,7 +596,7 @@ namespace iLightrXNA
 		{
 			m_SparksFlashIntensity *= 0.5f;
 
-			if( m_SparksFlashIntensity > kMinReopenLidTime )
+			if( m_SparksFlashIntensity > 0.2f )
 			{
 				m_SparksActiveFrameCount++;
 			}
@@ -681,7 +681,7 @@ namespace iLightrXNA
 					1.50f * speedScale,         // speed
 					1.20f * speedScale,         // speedVariance
 					fromAngle, toAngle,         // min, max angle
-					sparkWidth * kLidTrackingSmootherMax,      // sparkWidth
+					sparkWidth * 0.7f,      // sparkWidth
 					0.03f,           // timeAdvance
 					sparkMinIntensity,  // min spark intensity
 					sparkMaxIntensity );    // max spark intensity
@@ -691,30 +691,30 @@ namespace iLightrXNA
 			{
 				px = sparksHoleEmissions[1].X;
 				py = sparksHoleEmissions[1].Y;
-				fromAngle = (oppEmissionAngle-kLidOpeningFudgeYAxis) * PI_o_180;
+				fromAngle = (oppEmissionAngle-60.0f) * PI_o_180;
 				toAngle = (oppEmissionAngle-0.0f) * PI_o_180;
 				EmitSparksAt( true, px, py, 26, 27,
 					1.50f * speedScale,         // speed
 					1.20f * speedScale,         // speedVariance
 					fromAngle, toAngle,         // min, max angle
-					sparkWidth * kLidTrackingSmootherMax,      // sparkWidth
+					sparkWidth * 0.7f,      // sparkWidth
 					0.03f,           // timeAdvance
 					sparkMinIntensity,  // min spark intensity
 					sparkMaxIntensity );    // max spark intensity
 			}
 
-			if( m_SparksActiveFrameCount > 2 && speedScale > kSparkerRotationFactor )
+			if( m_SparksActiveFrameCount > 2 && speedScale > 20 )
 			{
 
 				px = sparksHoleEmissions[2].X;
 				py = sparksHoleEmissions[2].Y;
 				fromAngle = (sparksEmissionAngle-120.0f) * PI_o_180;
-				toAngle = (sparksEmissionAngle-kLidOpeningFudgeYAxis) * PI_o_180;
+				toAngle = (sparksEmissionAngle-60.0f) * PI_o_180;
 				EmitSparksAt( true, px, py, 28, 28,
 					1.50f * speedScale,         // speed
 					1.20f * speedScale,         // speedVariance
 					fromAngle, toAngle,         // min, max angle
-					sparkWidth * kLidTrackingSmootherMax,      // sparkWidth
+					sparkWidth * 0.7f,      // sparkWidth
 					0.03f,           // timeAdvance
 					sparkMinIntensity,  // min spark intensity
 					sparkMaxIntensity );    // max spark intensity
@@ -724,19 +724,19 @@ namespace iLightrXNA
 			{
 				px = sparksHoleEmissions[3].X;
 				py = sparksHoleEmissions[3].Y;
-				fromAngle = (oppEmissionAngle-kMinLidClosingSwipe) * PI_o_180;
+				fromAngle = (oppEmissionAngle-150.0f) * PI_o_180;
 				toAngle = (oppEmissionAngle-90.0f) * PI_o_180;
 				EmitSparksAt( true, px, py, 29, 31,
 					1.50f * speedScale,         // speed
 					1.20f * speedScale,         // speedVariance
 					fromAngle, toAngle,         // min, max angle
-					sparkWidth * kLidTrackingSmootherMax,      // sparkWidth
+					sparkWidth * 0.7f,      // sparkWidth
 					0.01f,           // timeAdvance
 					sparkMinIntensity,  // min spark intensity
 					sparkMaxIntensity );    // max spark intensity
 			}
 
-			if( m_SparksActiveFrameCount > 2 && speedScale > kSparkerRotationFactor )
+			if( m_SparksActiveFrameCount > 2 && speedScale > 20 )
 			{
 				px = sparksHoleEmissions[4].X;
 				py = sparksHoleEmissions[4].Y;
@@ -746,7 +746,7 @@ namespace iLightrXNA
 					1.50f * speedScale,         // speed
 					1.20f * speedScale,         // speedVariance
 					fromAngle, toAngle,         // min, max angle
-					sparkWidth * kLidTrackingSmootherMax,      // sparkWidth
+					sparkWidth * 0.7f,      // sparkWidth
 					0.01f,           // timeAdvance
 					sparkMinIntensity,  // min spark intensity
 					sparkMaxIntensity );    // max spark intensity
@@ -838,7 +838,7 @@ namespace iLightrXNA
 				px = sparksEmissionPos.X - 5.0f;
 				py = sparksEmissionPos.Y + 5.0f;
 				fromAngle = (sparksEmissionAngle+10.0f) * PI_o_180;
-				toAngle = (sparksEmissionAngle+kLidOpeningFudgeYAxis) * PI_o_180;
+				toAngle = (sparksEmissionAngle+60.0f) * PI_o_180;
 				EmitSparksAt( false, px, py, 14, 16,
 					1.80f * speedScale,         // speed
 					1.50f * speedScale,         // speedVariance

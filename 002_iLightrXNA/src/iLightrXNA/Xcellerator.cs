@@ -103,7 +103,7 @@ namespace iLightrXNA
             Flame.g_accelX = filteredHistory[previousIndex].X / kMaxAcceleration;
             Flame.g_accelY = filteredHistory[previousIndex].Y / kMaxAcceleration;
             Flame.g_buoyancyNormU = (-accX);
-            Flame.g_buoyancyNormV = (kFilteringFactor + (-accY));
+            Flame.g_buoyancyNormV = (0.1f + (-accY));
 
             float length = (float)Math.Sqrt((double)(Flame.g_buoyancyNormU * Flame.g_buoyancyNormU + Flame.g_buoyancyNormV * Flame.g_buoyancyNormV));
             if (length > 0.001f)

@@ -85,41 +85,40 @@ namespace iLightrXNA
         // converts the simulated temperature field into flame and smoke colours
         private void setVolumeData()
         {
-            float Va = 1.0f / (3000 - 20);
+            float Va = 1.0f / (g_smokeT - g_airT);
             float Vb = imgNX * 3;
             float Vc = imgNY * 3.85f; // Offset
             float invVc = 1f / Vc;
 
-            int i, w, z, T;
+            int i, w, cell, T;
             float t, r, g, b;
 
             for (int j = 0; j < imgNY; j++)
             {
                 int jj = j >> 1;
-                int b6 = ((j & 1) * 2 - 1) * 34;
+                int rowStep = ((j & 1) * 2 - 1) * 34;
                 for (i = 0; i < imgNX; i++)
                 {
                     int ii = i >> 1;
-                    int b7 = (i & 1) * 2 - 1;
+                    int columnStep = (i & 1) * 2 - 1;
 
-                    z = (jj + 1) * 34 + (ii + 1);
+                    cell = (jj + 1) * 34 + (ii + 1);
                     t = 0.0f;
 
-                    int b37 = z;
-                    int b2 = b37 + b7;
-                    int b4 = b37 + b6;
-                    int b5 = b2 + b6;
+                    int sideCell = cell + columnStep;
+                    int rowCell = cell + rowStep;
+                    int cornerCell = sideCell + rowStep;
 
-                    t = T0[b37] * 8;
-                    t += T0[b2] * 2;
-                    t += T0[b4] * 2;
-                    t += T0[b5] * 1;
+                    t = T0[cell] * 8;
+                    t += T0[sideCell] * 2;
+                    t += T0[rowCell] * 2;
+                    t += T0[cornerCell] * 1;
 
                     if (t < 255 * 2) volume[j * imgNX + i] = Color.Black;
                     else
                     {
                         t *= 1f / 13f;
-                        t = (t - 20f) * Va;
+                        t = (t - g_airT) * Va;
 
                         float rr = t;
                         t *= t * 6;
@@ -166,20 +165,15 @@ namespace iLightrXNA
         // copy the colour data into the 2D texture
         private void update2DTexture()
         {
-            int imgW = imgNX;
-            int imgH = imgNY;
-
             // set borders (top and bottom) to black
-            int test = (imgNY - 1) * imgNX;
+            int lastRow = (imgNY - 1) * imgNX;
             for (int x = 0; x < imgNX; x++)
             {
-                int test2 = test + x;
-                volume[test2] = Color.Black;
-                test2 = x;
-                volume[test2] = Color.Black;
+                volume[lastRow + x] = Color.Black;
+                volume[x] = Color.Black;
             }
 
-            if (texture == null) texture = new Texture2D(m_Device, imgW, imgH, false, SurfaceFormat.Color);
+            if (texture == null) texture = new Texture2D(m_Device, imgNX, imgNY, false, SurfaceFormat.Color);
             texture.SetData(volume);
         }
 

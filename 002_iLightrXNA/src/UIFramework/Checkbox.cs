@@ -34,7 +34,7 @@ namespace UIFramework
                 if (m_Label != null)
                 {
                     if (m_LabelSprite != null) RemoveSubview(m_LabelSprite);
-                    m_LabelSprite = new TextSprite(new Vector2(53, m_Frame.Height), m_Font, m_Label);
+                    m_LabelSprite = new TextSprite(new Vector2(CheckboxWidth, m_Frame.Height), m_Font, m_Label);
                     m_LabelSprite.Vertical = TextSprite.VerticalAlignment.Bottom;
                     m_LabelSprite.Color = Color;
                     AddSubview(m_LabelSprite);
@@ -50,7 +50,7 @@ namespace UIFramework
                 if (m_Font != null)
                 {
                     if (m_LabelSprite != null) RemoveSubview(m_LabelSprite);
-                    m_LabelSprite = new TextSprite(new Vector2(53, m_Frame.Height), m_Font, m_Label);
+                    m_LabelSprite = new TextSprite(new Vector2(CheckboxWidth, m_Frame.Height), m_Font, m_Label);
                     m_LabelSprite.Vertical = TextSprite.VerticalAlignment.Bottom;
                     m_LabelSprite.Color = Color;
                     AddSubview(m_LabelSprite);

@@ -10,7 +10,7 @@ namespace UIFramework
 {
     abstract class Controller : View, IController, IUserInteraction
     {
-        #region Extra Code
+        #region Wipe transitions
 
         CancelAnimation[] m_CancelWipe = new CancelAnimation[2];
 
@@ -233,7 +233,7 @@ namespace UIFramework
             return () => RemoveAnimation(a);
         }
 
-        #region Doubles
+        #region Animation curves
         /*********************/
         /* ANIMATION CURVES: */
         /*********************/

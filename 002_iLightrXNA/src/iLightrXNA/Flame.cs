@@ -97,7 +97,7 @@ namespace iLightrXNA
 
         public float g_buoyancyModFactor = 1.0f;
         public float g_coolModFactor = 1.0f;
-		private float offset = 0f, _o=0;
+		private float offset = 0f, noiseOffset=0;
 
         /// <summary>
         /// Default Constructor
@@ -638,11 +638,11 @@ namespace iLightrXNA
 
         private void genN1DMap(float[] n2D, int nW, float offset)
         {
-			_o += offset;
+			noiseOffset += offset;
 			for (int i=0; i<nW; i++)
 			{
 				x = i * (1.0f/(float)nW) * 2f;
-				n2D[i*3+ 0] = (float)(perlin.PerlinNoise1D(x+_o, 1.5, 1, 4)) * 0.25f;
+				n2D[i*3+ 0] = (float)(perlin.PerlinNoise1D(x+noiseOffset, 1.5, 1, 4)) * 0.25f;
 				n2D[i*3+ 1] = (float)(perlin.PerlinNoise1D(x,  1.5, 1, 4)) * 0.25f;
 			}
         }

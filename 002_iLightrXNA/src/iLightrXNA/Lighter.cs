@@ -103,19 +103,18 @@ namespace iLightrXNA {
 		{
 			float scale = 480.0f / 320.0f;
 				
-			float scaleBy = CaseY;
 			Vector2 scaleVector = new Vector2(scale, scale);
 			
 			m_Flash = new Sprite(m_Manager.Load<Texture2D>("Images/Flash"));
 			m_Flash.Color = new Color(1f, 1f, 1f, 0f);
 			m_Flash.Origin = new Vector2(m_Flash.Frame.Width - 10, m_Flash.Frame.Height - 40);
 			m_Flash.Position = sparksEmissionPos * scale;
-			m_Flash.Position.Y = scaleBy * scale - m_Flash.Position.Y;
+			m_Flash.Position.Y = CaseY * scale - m_Flash.Position.Y;
 			AddSubview(m_Flash);
 				
 			if (m_Definition.SparkerImage != "") {
 				m_Sparker = new Sprite(m_Manager.Load<Texture2D>("Images/" + m_Definition.SparkerImage));
-				m_Sparker.Position = new Vector2(m_Definition.SparkerPosition.X, scaleBy - m_Definition.SparkerPosition.Y) * scale;
+				m_Sparker.Position = new Vector2(m_Definition.SparkerPosition.X, CaseY - m_Definition.SparkerPosition.Y) * scale;
 				m_Sparker.Origin = new Vector2(m_Sparker.Frame.Width, m_Sparker.Frame.Height) / 2;
 				m_Sparker.Scale = scaleVector;
 				AddSubview(m_Sparker);
@@ -123,7 +122,7 @@ namespace iLightrXNA {
 			if (m_Definition.SparkerHighlight != "")
             {
                 m_SparkerHighlight = new Sprite(m_Manager.Load<Texture2D>("Images/" + m_Definition.SparkerHighlight));
-				m_SparkerHighlight.Position = new Vector2(m_Definition.SparkerPosition.X, scaleBy - m_Definition.SparkerPosition.Y) * scale;
+				m_SparkerHighlight.Position = new Vector2(m_Definition.SparkerPosition.X, CaseY - m_Definition.SparkerPosition.Y) * scale;
 				m_SparkerHighlight.Origin = new Vector2(m_SparkerHighlight.Frame.Width, m_SparkerHighlight.Frame.Height) / 2;
 				m_SparkerHighlight.Scale = scaleVector;
 				AddSubview(m_SparkerHighlight);
@@ -131,7 +130,7 @@ namespace iLightrXNA {
 			
 			if (m_Definition.SpringImage != "") {
 				m_Spring = new Sprite(m_Manager.Load<Texture2D>("Images/" + m_Definition.SpringImage));
-				m_Spring.Position = new Vector2(m_Definition.SpringPosition.X, scaleBy - m_Definition.SpringPosition.Y) + new Vector2(m_Definition.SpringPivotOffset.X, -m_Definition.SpringPivotOffset.Y);
+				m_Spring.Position = new Vector2(m_Definition.SpringPosition.X, CaseY - m_Definition.SpringPosition.Y) + new Vector2(m_Definition.SpringPivotOffset.X, -m_Definition.SpringPivotOffset.Y);
 				m_Spring.Origin = new Vector2(m_Spring.Frame.Width, m_Spring.Frame.Height) / 2 + new Vector2(m_Definition.SpringPivotOffset.X, -m_Definition.SpringPivotOffset.Y);
                 m_Spring.Position *= scale;
 				m_Spring.Scale = scaleVector;
@@ -139,7 +138,7 @@ namespace iLightrXNA {
             }
 			if (m_Definition.BodyImage != "") {
 				m_Body = new Sprite(m_Manager.Load<Texture2D>("Images/" + m_Definition.BodyImage));
-				m_Body.Position = new Vector2(m_Definition.BodyPosition.X, scaleBy - m_Definition.BodyPosition.Y) * scale;
+				m_Body.Position = new Vector2(m_Definition.BodyPosition.X, CaseY - m_Definition.BodyPosition.Y) * scale;
 				m_Body.Origin = new Vector2(m_Body.Frame.Width, m_Body.Frame.Height) / 2;
 				m_Body.Scale = scaleVector;
 				AddSubview(m_Body);
@@ -147,7 +146,7 @@ namespace iLightrXNA {
 			
 			if (m_Definition.LidImage != "") {
 				m_Lid = new Sprite(m_Manager.Load<Texture2D>("Images/" + m_Definition.LidImage));
-				m_Lid.Position = new Vector2(m_Definition.LidPosition.X, scaleBy - m_Definition.LidPosition.Y) + new Vector2(m_Definition.LidPivotOffset.X, -m_Definition.LidPivotOffset.Y);
+				m_Lid.Position = new Vector2(m_Definition.LidPosition.X, CaseY - m_Definition.LidPosition.Y) + new Vector2(m_Definition.LidPivotOffset.X, -m_Definition.LidPivotOffset.Y);
 				m_Lid.Origin = new Vector2(m_Lid.Frame.Width, m_Lid.Frame.Height) / 2 + new Vector2(m_Definition.LidPivotOffset.X, -m_Definition.LidPivotOffset.Y);
 				m_Lid.Position *= scale;
 				m_Lid.Scale = scaleVector;

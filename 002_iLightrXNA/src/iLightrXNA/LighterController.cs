@@ -181,7 +181,6 @@ namespace iLightrXNA
 
 		public void UpdateSparks( GameTime gameTime )
 		{
-            double dt = gameTime.ElapsedGameTime.TotalSeconds;
 			for (int i = 0; i < m_NumSparks; i++)
 			{
 				if (m_Sparks[i] != null)
@@ -634,16 +633,16 @@ namespace iLightrXNA
 			float cosine = Convert.ToSingle( Math.Cos( sparksEmissionAngle * PI_o_180 ) );
 			float sine = Convert.ToSingle( Math.Sin( sparksEmissionAngle * PI_o_180 ) );
 
-			var Random = new Random();
+			var random = new Random();
 
 			for (int i = 0; i <= 19; i++)
 			{
-				var _x = (float)Random.NextDouble();
-				_x *= 2;
-				_x--;
+				var jitter = (float)random.NextDouble();
+				jitter *= 2;
+				jitter--;
 
-				px += _x * cosine * 2.25f;
-				py += _x * sine * 2.25f;
+				px += jitter * cosine * 2.25f;
+				py += jitter * sine * 2.25f;
 
 				EmitSparksAt( true, px, py, i, i,
 					0.50f * speedScale,         // speed

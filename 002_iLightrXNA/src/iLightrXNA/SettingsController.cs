@@ -163,21 +163,21 @@ namespace iLightrXNA
             }
 
 
-            SpriteFont f = content.Load<SpriteFont>("Fonts/Segue@18");
+            SpriteFont footerFont = content.Load<SpriteFont>("Fonts/Segue@18");
             m_Copyright = new TextSprite(new Vector2(m_Frame.Width / 2, Theme.Applied.Border.Y + topOffset + (6 - 1) * verticalSpacing),
-                f, AppResources.Fueled);
+                footerFont, AppResources.Fueled);
             m_Copyright.Vertical = TextSprite.VerticalAlignment.Bottom;
             m_Copyright.Horizontal = TextSprite.HorizontalAlignment.Center;
             m_MenuView.AddSubview(m_Copyright);
             m_Url = new TextSprite(new Vector2(m_Frame.Width / 2, Theme.Applied.Border.Y + topOffset + (6 - 1) * verticalSpacing + 30),
-               f, AppResources.URL);
+               footerFont, AppResources.URL);
             m_Url.Vertical = TextSprite.VerticalAlignment.Bottom;
             m_Url.Horizontal = TextSprite.HorizontalAlignment.Center;
             m_MenuView.AddSubview(m_Url);
-            Button b = new Button(new Point(m_Frame.Width, verticalSpacing), m_Device, m_Manager);
-            b.Frame = new Rectangle(0, m_Url.Frame.Top - valueOffset, m_Frame.Width, verticalSpacing);
-            b.OnPress += delegate { new Microsoft.Phone.Tasks.WebBrowserTask() { URL = AppResources.URL }.Show(); };
-            m_MenuView.AddSubview(b);
+            Button urlButton = new Button(new Point(m_Frame.Width, verticalSpacing), m_Device, m_Manager);
+            urlButton.Frame = new Rectangle(0, m_Url.Frame.Top - valueOffset, m_Frame.Width, verticalSpacing);
+            urlButton.OnPress += delegate { new Microsoft.Phone.Tasks.WebBrowserTask() { URL = AppResources.URL }.Show(); };
+            m_MenuView.AddSubview(urlButton);
 
             RefreshSettings();
             

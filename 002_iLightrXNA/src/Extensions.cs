@@ -6,7 +6,6 @@ using MSGraphicsColor = System.Windows.Media.Color;
 
 public static class Extensions {
     public static Color ToXnaColor(this MSGraphicsColor color) {
-        Color rv = new Color((int) (color.R * (color.A / 255f)), (int) (color.G * (color.A / 255f)), (int) (color.B * (color.A / 255f)), color.A);
-        return rv;
+        return new Color((int) (color.R * (color.A / 255f)), (int) (color.G * (color.A / 255f)), (int) (color.B * (color.A / 255f)), color.A);
     }
 }

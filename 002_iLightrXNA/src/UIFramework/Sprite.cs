@@ -83,7 +83,7 @@ namespace UIFramework
         public void Draw(SpriteBatch batch)
         {
             Vector2 position = new Vector2(Position.X + m_Superview.GlobalOrigin.X, Position.Y + m_Superview.GlobalOrigin.Y);
-            Color color = new Color( (int)(byte)(Color.R * GlobalOpacity), (int)(byte)(Color.G * GlobalOpacity), (int)(byte)(Color.B * GlobalOpacity), (int)(byte)(255f * GlobalOpacity) );
+            Color color = new Color( (int)(Color.R * GlobalOpacity), (int)(Color.G * GlobalOpacity), (int)(Color.B * GlobalOpacity), (int)(255f * GlobalOpacity) );
             batch.Draw(Texture, position, Source, color, Rotation, Origin, Scale, Effects, Depth);
         }
 

@@ -256,7 +256,7 @@ namespace UIFramework
         {
             get
             {
-                return (float)m_Color.A / (float)255;
+                return m_Color.A / 255f;
             }
             set
             {

@@ -105,7 +105,7 @@ namespace iLightrXNA
             Flame.g_buoyancyNormU = (-accX);
             Flame.g_buoyancyNormV = (0.1f + (-accY));
 
-            float length = (float)Math.Sqrt((double)(Flame.g_buoyancyNormU * Flame.g_buoyancyNormU + Flame.g_buoyancyNormV * Flame.g_buoyancyNormV));
+            float length = (float)Math.Sqrt(Flame.g_buoyancyNormU * Flame.g_buoyancyNormU + Flame.g_buoyancyNormV * Flame.g_buoyancyNormV);
             if (length > 0.001f)
             {
                 float invLength = 1.0f / length;

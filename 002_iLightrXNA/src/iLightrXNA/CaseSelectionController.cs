@@ -282,14 +282,14 @@ namespace iLightrXNA
                 double returnTime = 0;
                 if (m_Velocity > 0)
                 {
-                    returnTo = Cap((int)(Math.Round((m_Offset + m_Direction * 230) / minVelocity)
+                    returnTo = Cap((int)(Math.Round((m_Offset + m_Direction * 230) / caseSpacing)
                         * caseSpacing));
                     returnTime = Math.Abs(returnTo - m_Offset) / Math.Max(m_Velocity, minVelocity);
                 }
                 else
                 {
-                    returnTo = Cap((int)(Math.Round((m_Offset + m_Direction * directionFudge) / minVelocity) * caseSpacing));
-                    returnTime = Math.Abs(returnTo - m_Offset) / (float)minVelocity;
+                    returnTo = Cap((int)(Math.Round((m_Offset + m_Direction * directionFudge) / caseSpacing) * caseSpacing));
+                    returnTime = Math.Abs(returnTo - m_Offset) / minVelocity;
                 }
                 if (returnTo != m_Offset)
                 {
@@ -346,7 +346,7 @@ namespace iLightrXNA
                             m_CaseView.AddSubview(m_Cases[i]);
                             m_CaseView.AddSubview(m_Reflections[i]);
                         }
-                        m_Cases[i].Position = new Vector2(m_Offset + i * caseSpacing + (minVelocity - m_Cases[i].Size.X) / 2, m_Cases[i].Position.Y);
+                        m_Cases[i].Position = new Vector2(m_Offset + i * caseSpacing + (caseSpacing - m_Cases[i].Size.X) / 2, m_Cases[i].Position.Y);
                         m_Reflections[i].Position = new Vector2(m_Cases[i].Position.X, m_Reflections[i].Position.Y);
                     }
                 }

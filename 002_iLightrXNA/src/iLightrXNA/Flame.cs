@@ -126,7 +126,7 @@ namespace iLightrXNA
             T0 = new float[size];
             T1 = new float[size];
 
-            N2D_B = new float[32 * 3];
+            N2D_B = new float[NX * 3];
 
             init();
         }

@@ -28,7 +28,7 @@ namespace iLightrXNA
         }
 
         private void _setup(int i, ref int b0, ref int b1, ref double r0, ref double r1, double[] vec) {
-            double t = vec[i] + 4096;
+            double t = vec[i] + N;
             b0 = ((int) t) & BM;
             b1 = (b0 + 1) & BM;
             r0 = t - (int) t;
